@@ -1,0 +1,14 @@
+using UnityEngine;
+
+public class BA_PlaySound : BubbleAction
+{
+	public AudioClip sound;
+
+	/// <summary>
+	/// Plays the clip once per target the action reaches.
+	/// </summary>
+	public override void Execute (Bubble bubble, ActionTarget target, BubbleEventState halt)
+	{
+		SoundSystem.GetInstance().PlaySound(sound);
+	}
+}

@@ -1,0 +1,7 @@
+using UnityEngine;
+
+/// <summary>
+/// Marker type; adds nothing to BubbleType.
+/// </summary>
+public class SpecialBubble : BubbleType {
+}
