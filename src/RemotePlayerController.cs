@@ -1,0 +1,6 @@
+// SKELETON (compile-only), to be replaced by the real type.
+using UnityEngine;
+using System.Collections;
+using System.Collections.Generic;
+
+public class RemotePlayerController : BaseController {}

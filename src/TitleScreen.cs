@@ -1,0 +1,8 @@
+// SKELETON (compile-only), to be replaced by the real type.
+using UnityEngine;
+using System.Collections;
+using System.Collections.Generic;
+
+public class TitleScreen : MonoBehaviour {
+	public void StartJoin( HostData host ) {}
+}
