@@ -83,6 +83,12 @@ public class UIInput : MonoBehaviour {
 		return false;
 	}
 
+	void OnPress( bool pressed ) {
+		if( pressed ) {
+			selected = true;
+		}
+	}
+
 	public void Submit() {
 		GameObject receiver = eventReceiver != null ? eventReceiver : gameObject;
 		receiver.SendMessage( functionName, text, SendMessageOptions.DontRequireReceiver );

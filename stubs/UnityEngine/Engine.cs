@@ -478,7 +478,8 @@ namespace UnityEngine {
 				} else {
 					ready = co._resumeFrame < _frame;
 				}
-				if( ready && co._owner.gameObject.activeInHierarchy ) {
+				// A script of an asset may run a coroutine too (a bubble type's event runs another).
+				if( ready && ( co._owner.gameObject._isAsset || co._owner.gameObject.activeInHierarchy ) ) {
 					Advance( co );
 				}
 			}
