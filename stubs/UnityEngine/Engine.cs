@@ -533,7 +533,7 @@ namespace UnityEngine {
 		}
 
 		static bool IsCopied( FieldInfo field ) {
-			return !field.IsStatic && !field.IsInitOnly && !field.IsNotSerialized && ( field.IsPublic || field.IsDefined( typeof( SerializeField ) ) ) && !typeof( Delegate ).IsAssignableFrom( field.FieldType );
+			return !field.IsStatic && !field.IsInitOnly && !field.IsDefined( typeof( NonSerializedAttribute ) ) && ( field.IsPublic || field.IsDefined( typeof( SerializeField ) ) ) && !typeof( Delegate ).IsAssignableFrom( field.FieldType );
 		}
 
 		static void CopyFields( object source, object target, Dictionary<object, object> map ) {
