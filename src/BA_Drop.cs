@@ -1,0 +1,15 @@
+using UnityEngine;
+
+public class BA_Drop : BubbleAction
+{
+	/// <summary>
+	/// Takes the target's bubble off the field and lets it fall into the current team's absorber.
+	/// </summary>
+	public override void Execute( Bubble bubble , ActionTarget target , BubbleEventState halt )
+	{
+		if( target.bubble == null ) return;
+
+		target.bubble.RemoveFromField();
+		target.bubble.gameObject.AddComponent< FallingBubble >().absorbLayer = LayerMask.NameToLayer( "Team Absorber" );
+	}
+}
