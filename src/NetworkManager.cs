@@ -159,7 +159,7 @@ public class NetworkManager : MonoBehaviour {
 
 		if(IsHost()) {
 			if(_networkPlayerLookup.ContainsKey(player)) {
-				networkView.RPC("OnUserLeftGame", RPCMode.Others, new object[] {
+				networkView.RPC("OnUserLeftGame", RPCMode.All, new object[] {
 					_networkPlayerLookup[player].uniqueId
 				});
 				_networkPlayerLookup[player].connected = false;
@@ -269,7 +269,7 @@ public class NetworkManager : MonoBehaviour {
 						packet_string
 					});
 				} else {
-					networkView.RPC("_OnReceiveCommand", RPCMode.Others, new object[] {
+					networkView.RPC("_OnReceiveCommand", RPCMode.All, new object[] {
 						packet_string
 					});
 				}
@@ -333,7 +333,7 @@ public class NetworkManager : MonoBehaviour {
 				data
 			});
 		} else {
-			networkView.RPC ("_OnReceiveCommand", RPCMode.Others, new object[] {
+			networkView.RPC ("_OnReceiveCommand", RPCMode.All, new object[] {
 				data
 			});
 		}
@@ -560,7 +560,7 @@ public class NetworkManager : MonoBehaviour {
 		string client_user_list_string = Json.Serialize(clientUserList);
 		
 		networkView.RPC("HandshakeResponse", info.sender, GetLocalID(), client_user_list_string);
-		networkView.RPC("OnUserJoinedGame", RPCMode.Others, user_id);
+		networkView.RPC("OnUserJoinedGame", RPCMode.All, user_id);
 	}
 	
 	[RPC]
