@@ -1,9 +1,27 @@
-// SKELETON (compile-only), to be replaced by the real type.
 using UnityEngine;
-using System.Collections;
-using System.Collections.Generic;
 
+/// <summary>
+/// Names the monster under the mouse, with its HP.
+/// </summary>
 public class DescriptionPanel : MonoBehaviour {
-	public void Initialize( Game game ) {}
-	public void Hide() {}
+	public UILabel label;
+	
+	protected Game _game;
+	
+	public void Initialize( Game game ) {
+		_game = game;
+		Hide();
+	}
+	
+	public void Hide() {
+		label.text = string.Empty;
+	}
+	
+	void Update() {
+		if( _game.mousedOverMonster != null ) {
+			label.text = _game.mousedOverMonster.GetEncodedName() + " " + _game.mousedOverMonster.HP + "/" + _game.mousedOverMonster.maxHP + " HP";
+		} else {
+			Hide();
+		}
+	}
 }

@@ -307,17 +307,17 @@ public class Lobby : MonoBehaviour
 		}
 		else if ( slot_type == "ai_easy" )
 		{
-			teams[ team_id ].players[ slot_id ].slotType = "ai";
+			teams[ team_id ].players[ slot_id ].slotType = slot_type;
 			teams[ team_id ].players[ slot_id ].skill = 10;
 		}
 		else if ( slot_type == "ai_normal" )
 		{
-			teams[ team_id ].players[ slot_id ].slotType = "ai";
+			teams[ team_id ].players[ slot_id ].slotType = slot_type;
 			teams[ team_id ].players[ slot_id ].skill = 50;
 		}
 		else if ( slot_type == "ai_hard" )
 		{
-			teams[ team_id ].players[ slot_id ].slotType = "ai";
+			teams[ team_id ].players[ slot_id ].slotType = slot_type;
 			teams[ team_id ].players[ slot_id ].skill = 100;
 		}
 	}

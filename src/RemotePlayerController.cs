@@ -1,6 +1,8 @@
-// SKELETON (compile-only), to be replaced by the real type.
 using UnityEngine;
-using System.Collections;
-using System.Collections.Generic;
 
-public class RemotePlayerController : BaseController {}
+/// <summary>
+/// A player whose shots are made on another machine: it is never ready here, since its monster's
+/// shots arrive over the network.
+/// </summary>
+public class RemotePlayerController : BaseController {
+}
