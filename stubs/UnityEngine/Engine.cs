@@ -337,7 +337,7 @@ namespace UnityEngine {
 			}
 			while( true ) {
 				MonoBehaviour next = _pendingAwake.Find( mb => mb._destroyed || mb.gameObject.activeInHierarchy );
-				if( next == null ) {
+				if( ReferenceEquals( next, null ) ) {
 					break;
 				}
 				_pendingAwake.Remove( next );
