@@ -562,6 +562,7 @@ public class Game : MonoBehaviour {
 	}
 	
 	void Update () {
+		GetComponent< AudioSource >().mute = SoundSystem.GetInstance().musicMuted;
 		NetworkManager.GetInstance().ProcessCommand( "game" );
 		NetworkManager.GetInstance().ProcessCommand( "chat" );
 		

@@ -132,7 +132,8 @@ namespace UnityEngine {
 					Open( listener.AcceptTcpClient() );
 				}
 			} );
-			Later( "OnServerInitialized" );
+			// As in Unity, the server is up when this returns: scripts hear of it at once.
+			Engine.SendToAll( "OnServerInitialized" );
 			return NetworkConnectionError.NoError;
 		}
 
