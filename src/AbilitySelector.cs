@@ -70,8 +70,12 @@ public class AbilitySelector : MonoBehaviour {
 		root.SetActive( true );
 	}
 	
+	/// <summary>
+	/// Hides the list; a shot fired also clears the count of shots left.
+	/// </summary>
 	public void Hide() {
 		root.SetActive( false );
+		shotText.text = string.Empty;
 	}
 	
 	public void AllowCancel( bool allow ) {

@@ -298,6 +298,7 @@ public class Lobby : MonoBehaviour
 		}
 		
 		string slot_type = command.data[ "slot_type" ].ToString();
+		RemoveMonster( command );
 		_teamPanels[ team_id ].GetSlots()[ slot_id ].SetSlotType( slot_type );
 		
 		if ( slot_type == "player" )

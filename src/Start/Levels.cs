@@ -233,7 +233,7 @@ public static class Levels {
 		selector.buttonTemplate = Build.Label( "Ability Button", selector.grid.gameObject ).gameObject;
 		selector.buttonTemplate.AddComponent<BoxCollider>();
 		selector.cancelButton = Build.Button( "Cancel", selector.root, selector.gameObject, "OnCancelClicked", "Cancel", 500f );
-		selector.shotText = Build.Label( "Shot Text", selector.root, "", 0f, 40f );
+		selector.shotText = Build.Label( "Shot Text", selector.gameObject, "", 0f, 40f );
 		return selector;
 	}
 }
