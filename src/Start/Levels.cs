@@ -172,12 +172,13 @@ public static class Levels {
 	}
 
 	/// <summary>
-	/// The camera with every node the scripts name.
+	/// The camera with every node the scripts name, and its blocker stretched over the screen.
 	/// </summary>
 	static GameCamera Camera() {
 		Camera camera = Build.MainCamera();
 		GameCamera game_camera = camera.gameObject.AddComponent<GameCamera>();
 		game_camera.blocker = Build.Node( "Blocker", camera.gameObject );
+		game_camera.blocker.AddComponent<StretchUI>();
 		game_camera.cameraNodesRoot = Build.Node( "Camera Nodes" );
 		Node( game_camera, "Nothing Node", 0f, 0f, -60f, 60f );
 		Node( game_camera, "Close Node", 0f, 0f, -12f, 50f );
