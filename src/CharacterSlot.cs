@@ -139,6 +139,7 @@ public class CharacterSlot : MonoBehaviour
 		}
 
 		slotType = entry_data.slotType;
+		ShowSlotText();
 
 		if( entry_data.slotType == "player" && entry_data.playerId != string.Empty )
 		{

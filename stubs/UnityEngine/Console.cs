@@ -18,7 +18,7 @@ namespace UnityEngine {
   key KEYCODE          press and release a key (Escape, T, Tab, F1, R, G...)
   type TEXT            type into the selected text input and submit it
   mouse X Y            move the mouse to a screen pixel (the screen is 1280x720, 0 0 bottom left)
-  press, release       press or release the left mouse button
+  press, release [KEY] press or release the left mouse button, or a key (to hold it down)
   quit                 leave
 NAME is an object's name or a path Parent/Child; NAME#2 takes the second match; quote names with spaces.";
 
@@ -110,11 +110,11 @@ NAME is an object's name or a path Parent/Child; NAME#2 takes the second match; 
 					}
 					break;
 				case "press":
-					PressKey( KeyCode.Mouse0 );
+					PressKey( words.Count > 1 ? Input.KeyFromName( words[ 1 ] ) : KeyCode.Mouse0 );
 					PacedStep();
 					break;
 				case "release":
-					ReleaseKey( KeyCode.Mouse0 );
+					ReleaseKey( words.Count > 1 ? Input.KeyFromName( words[ 1 ] ) : KeyCode.Mouse0 );
 					PacedStep();
 					break;
 				default:
