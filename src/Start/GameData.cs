@@ -77,6 +77,9 @@ public static class GameData {
 			go.AddComponent<BA_SetElement>().inheritFromFiredBubble = true;
 		} ), Orphans() );
 		thorn.modelPrefab.GetComponent<BubbleSprite>().orientToMovement = true;
+		// A geode keeps its type on the field and joins a match of any element.
+		BubbleType geode = Type<BubbleType>( "Geode", true, Matches(), Orphans() );
+		geode.modelPrefab.AddComponent<SpecialBlockElement>();
 
 		Buff keen_eye = Buff( "Keen Eye", "aim_range", 3f );
 		Buff stone_skin = Buff( "Stone Skin", "absorb_precedence", 1f );
@@ -96,7 +99,8 @@ public static class GameData {
 				Activating( Ability( "Rain Dance", null, Cost( water, 3 ) ), false, Activated( "Rain", 4f, null ) ) ),
 			Monster( "Sproutling", leaf, 18, Ability( "Seed Shot", Shot() ), OneMore( Ability( "Overgrowth", Define( seed, null ), Cost( leaf, 2 ) ) ),
 				Activating( Ability( "Thorn Trap", Define( thorn, leaf ), Cost( leaf, 3 ) ), true, Activated( "Take Root", 0f, regrowth ) ) ),
-			Monster( "Pebblit", fire, 24, Ability( "Pebble", Shot() ), Ability( "Rock Slide", Define( column, null ), Cost( fire, 2 ), Cost( leaf, 1 ) ), Passive( "Stone Skin", stone_skin ) )
+			Monster( "Pebblit", fire, 24, Ability( "Pebble", Shot() ), Ability( "Rock Slide", Define( column, null ), Cost( fire, 2 ), Cost( leaf, 1 ) ), Passive( "Stone Skin", stone_skin ),
+				Ability( "Geode", Define( geode, null ), Cost( fire, 2 ) ) )
 		};
 
 		ConditionMarkerDefinition soaking = new ConditionMarkerDefinition();
