@@ -160,7 +160,7 @@ public class FieldTests {
 		Bubble special = Play.Place( game, 5, 6, fire );
 		special.GetModel().AddComponent<Refuses>();
 		Assert.Empty( game.field.GetMatches( two, 3 ) );
-		special.SetElement( fire );
+		special.SetElement( fire ); // a new model, without the refusing block
 		special.GetModel().AddComponent<SpecialBlockElement>();
 		Assert.Equal( 3, game.field.GetMatches( two, 3 ).Count() );
 

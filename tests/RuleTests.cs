@@ -41,10 +41,10 @@ public class RuleTests {
 		Assert.Contains( "Pebblit[-] has been defeated!", log );
 		Assert.Empty( two[ 0 ]._buffs );
 
-		// Four water markers make Embercub Soaked, three don't; resources stop at 9.
+		// Four water markers make Embercub Soaked (aim sway +10), three don't; resources stop at 9.
 		Assert.Equal( 9, one[ 0 ].GetResourceCount( "Water" ) );
 		Assert.Equal( 3, one[ 2 ].GetResourceCount( "Water" ) );
-		Assert.Contains( one[ 0 ]._buffs, b => b.buffName == "Soaked" );
+		Assert.Equal( 10f, one[ 0 ].CalculateValue( 0f, "aim_sway" ) );
 		Assert.DoesNotContain( one[ 2 ]._buffs, b => b.buffName == "Soaked" );
 		Assert.All( one.Concat( two ), m => Assert.Empty( m.GetMarkerKeys() ) );
 	}
@@ -54,7 +54,7 @@ public class RuleTests {
 		Game game = Play.Start();
 		CombatMonster pebblit = game.combatTeams[ 1 ].GetMonsters()[ 0 ];
 		Ability rock_slide = pebblit.GetAbilities()[ 1 ];
-		pebblit.AddResource( 12, Play.Element( 0 ) );
+		pebblit.AddResource( 10, Play.Element( 0 ) );
 		pebblit.AddResource( 2, Play.Element( 2 ) );
 		pebblit.AddResource( -5, Play.Element( 2 ) );
 		pebblit.SpendForAbility( rock_slide );
