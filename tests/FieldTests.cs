@@ -225,7 +225,7 @@ public class FieldTests {
 		// Geode: it stays a geode on the field and joins the next shot's pair whatever their element.
 		give();
 		Play.Column( game, Play.Other( game ) );
-		Play.Fire( game, 3, Vector3.left );
+		Play.Fire( game, 2, Vector3.left );
 		Bubble geode = game.field.GetBubbles().Single( b => b.GetTile().GetGridPosition().x == 8 );
 		Assert.NotNull( geode.GetModel().GetComponent<SpecialBlockElement>() );
 		Element element = Play.Shooter( game ).GetPrimedBubble().GetElement();

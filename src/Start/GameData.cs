@@ -99,8 +99,8 @@ public static class GameData {
 				Activating( Ability( "Rain Dance", null, Cost( water, 3 ) ), false, Activated( "Rain", 4f, null ) ) ),
 			Monster( "Sproutling", leaf, 18, Ability( "Seed Shot", Shot() ), OneMore( Ability( "Overgrowth", Define( seed, null ), Cost( leaf, 2 ) ) ),
 				Activating( Ability( "Thorn Trap", Define( thorn, leaf ), Cost( leaf, 3 ) ), true, Activated( "Take Root", 0f, regrowth ) ) ),
-			Monster( "Pebblit", fire, 24, Ability( "Pebble", Shot() ), Ability( "Rock Slide", Define( column, null ), Cost( fire, 2 ), Cost( leaf, 1 ) ), Passive( "Stone Skin", stone_skin ),
-				Ability( "Geode", Define( geode, null ), Cost( fire, 2 ) ) )
+			Monster( "Pebblit", fire, 24, Ability( "Pebble", Shot() ), Ability( "Rock Slide", Define( column, null ), Cost( fire, 2 ), Cost( leaf, 1 ) ),
+				Granting( Ability( "Geode", Define( geode, null ), Cost( leaf, 2 ) ), stone_skin ) )
 		};
 
 		ConditionMarkerDefinition soaking = new ConditionMarkerDefinition();
@@ -206,8 +206,12 @@ public static class GameData {
 	}
 
 	static Ability Passive( string name, Buff buff ) {
-		Ability ability = Ability( name, null );
+		Ability ability = Granting( Ability( name, null ), buff );
 		ability.isPassive = true;
+		return ability;
+	}
+
+	static Ability Granting( Ability ability, Buff buff ) {
 		ability.grantedBuff = buff;
 		return ability;
 	}
