@@ -153,6 +153,10 @@ public class PlayTests {
 			Assert.Equal( 0, _game.chatCount );
 			Assert.False( _game.chatBubble.activeSelf );
 			Assert.True( peer.WaitFor( "[FF0000]Local Host[-]: yo", 10f ) );
+			System.Collections.Hashtable alert = new System.Collections.Hashtable();
+			alert[ "reason" ] = "seeds differ";
+			NetworkManager.GetInstance().SendCommand( "AlertDesync", alert );
+			Assert.True( peer.WaitFor( "(SERVER) [-]: Warning! Local Host is desynchronized!: seeds differ", 10f ) );
 		}
 	}
 
