@@ -222,12 +222,12 @@ public static class Levels {
 		foreach( GameObject bar in game.cinematicBars ) {
 			bar.transform.localScale = new Vector3( 1f, 0.001f, 1f );
 		}
-		game.abilitySelector = AbilitySelector( ui, game );
+		game.abilitySelector = AbilitySelector( ui );
 		game.descriptionPanel = Build.Add<DescriptionPanel>( "Description Panel", ui, 0f, -300f );
 		game.descriptionPanel.label = Build.Label( "Description", game.descriptionPanel.gameObject );
 	}
 
-	static AbilitySelector AbilitySelector( GameObject ui, Game game ) {
+	static AbilitySelector AbilitySelector( GameObject ui ) {
 		AbilitySelector selector = Build.Add<AbilitySelector>( "Ability Selector", ui, 0f, -250f );
 		selector.root = Build.Node( "Root", selector.gameObject );
 		selector.grid = Build.Add<UIGrid>( "Grid", selector.root );
