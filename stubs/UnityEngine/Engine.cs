@@ -22,7 +22,7 @@ namespace UnityEngine {
 		/// <summary>
 		/// Where PlayerPrefs keeps its file.
 		/// </summary>
-		public static string prefsPath = System.IO.Path.Combine( Environment.GetFolderPath( Environment.SpecialFolder.LocalApplicationData ), "unity-stand-in", "PlayerPrefs.txt" );
+		public static string prefsPath = System.IO.Path.Combine( Environment.GetFolderPath( Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create ), "unity-stand-in", "PlayerPrefs.txt" );
 
 		static List<GameObject> _scene = new List<GameObject>();
 		static long _nextOrder;
