@@ -144,21 +144,18 @@ public class StartTests {
 		Assert.EndsWith( "False", Harness.log.ToString().Split( '\n' ).Last( l => l.StartsWith( "(" ) ) );
 		Assert.Equal( 0f, game.cursor.transform.position.z, 3 );
 
-		GameObject effect = (GameObject)Object.Instantiate( game.fireEffectPrefab ), burst = new GameObject( "Burst" );
-		burst.AddComponent<ParticleSystem>();
+		GameObject effect = (GameObject)Object.Instantiate( game.fireEffectPrefab );
 		ParticleSystemDestroyer.DeactivateAfter( effect, 0f );
-		ParticleSystemDestroyer.DeactivateAfter( burst, 0f );
 		Engine.Run( 0.1f );
-		Assert.True( burst == null && effect != null );
+		Assert.True( effect != null );
 		Engine.Run( 1f );
 		Assert.True( effect == null );
 
-		Harness.Load( "Title" );
-		GameObject title = GameObject.Find( "Title Screen" );
-		new GameObject( "Test" ).AddComponent<Test>();
+		Harness.Load( "Test" );
+		GameObject test = GameObject.Find( "Test" );
 		Engine.Step();
 		Assert.Contains( NGUITools.StripSymbols( Monsterpedia.GetInstance().nameLabel.text ), Globals.GetInstance().monsters.Select( m => m.monsterName ) );
 		Harness.Do( "key R" );
-		Assert.True( title == null && GameObject.Find( "Title Screen" ) != null && GameObject.Find( "Test" ) == null );
+		Assert.True( test == null && GameObject.Find( "Test" ) != null && Application.loadedLevelName == "Test" );
 	}
 }

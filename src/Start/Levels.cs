@@ -17,6 +17,7 @@ public static class Levels {
 		Engine.AddLevel( "Title", Title );
 		Engine.AddLevel( "Lobby", Lobby );
 		Engine.AddLevel( "Game", Game );
+		Engine.AddLevel( "Test", Test );
 	}
 
 	static void Splash() {
@@ -24,6 +25,11 @@ public static class Levels {
 		Splash splash = Build.Add<Splash>( "Splash" );
 		splash.authorText = Build.Label( "Author Text", splash.gameObject, "A game by its developers", 0f, 40f );
 		splash.wipText = Build.Label( "WIP Text", splash.gameObject, "Work in progress: expect rough edges!", 0f, -40f );
+	}
+
+	static void Test() {
+		Build.MainCamera();
+		Build.Add<Test>( "Test" );
 	}
 
 	static void Title() {

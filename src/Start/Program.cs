@@ -2,8 +2,9 @@ using System;
 using UnityEngine;
 
 /// <summary>
-/// The start: adds the levels and resources to the engine, loads the Splash level and runs the
-/// console on standard input. With --main-server [PORT] it runs the main-server stand-in instead.
+/// The start: adds the levels and resources to the engine, loads the level its first argument
+/// names (else Splash) and runs the console on standard input. With --main-server [PORT] it runs
+/// the main-server stand-in instead.
 /// </summary>
 public static class Program {
 	static bool _setUp;
@@ -14,7 +15,9 @@ public static class Program {
 			return;
 		}
 		Setup();
-		Application.LoadLevel( "Splash" );
+		Application.LoadLevel( args.Length > 0 ? args[ 0 ] : "Splash" );
+		// The first frame loads the level, the second starts its scripts.
+		Engine.Step();
 		Engine.Step();
 		Engine.RunConsole( Console.In, Console.Out );
 		Engine.Reset();
