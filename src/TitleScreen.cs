@@ -42,9 +42,7 @@ public class TitleScreen : MonoBehaviour {
 	public void Host() {
 		SetAccount();
 		NetworkManager.GetInstance().SetRegisterInMasterServer( true );
-		
-		// The lobby starts the server.
-		Application.LoadLevel( "Lobby" );
+		NetworkManager.GetInstance().Host();
 	}
 	
 	public void Join() {

@@ -44,14 +44,14 @@ public class NetworkTests {
 	[Fact]
 	public void AClientFindsTheHostedGameIsRefusedThenSharesTheLobbyLeavesAndIsKicked() {
 		using( Harness.Peer host = new Harness.Peer() ) {
-			host.Send( "press", "release", "click \"Password Input\"", "type secret", "click Host", "wait 1", "click \"Slot 0\"", "drag Embercub \"Slot 0\"" );
+			host.Send( "press", "release", "click \"Name Input\"", "type Hank", "click \"Password Input\"", "type secret", "click Host", "wait 1", "click \"Slot 0\"", "drag Embercub \"Slot 0\"" );
 			Harness.Load( "Title" );
 			Assert.True( Shows( host, "Add 5 more monster(s) to start!" ) );
 			Harness.Do( "click Refresh", "wait 0.1" );
-			Assert.Contains( "Server 1/Game Name: Local Host's Game [FFFF00](Password protected)[-]", Harness.Look() );
+			Assert.Contains( "Server 1/Game Name: Hank's Game [FFFF00](Password protected)[-]", Harness.Look() );
 			Assert.Contains( "Server 1/Players: 1/5", Harness.Look() );
 
-			// Refused: no password; then another build; then no name, which is the host's own.
+			// Refused: no password; then another build; then the host's name.
 			Harness.Do( "click \"Server 1\"" );
 			Assert.True( Until( () => Harness.Look().Contains( "Popup/Title: Failed to connect!" ) ) );
 			Assert.Contains( "Popup/Text: Invalid password.", Harness.Look() );
@@ -60,7 +60,7 @@ public class NetworkTests {
 			Harness.Do( "click Join" );
 			Assert.True( Logged( "You are running a different version than the host." ) );
 			Globals.GetInstance().buildNumber--;
-			Harness.Do( "wait 0.5", "click \"Server 1\"" );
+			Harness.Do( "wait 0.5", "click \"Name Input\"", "type Hank", "click \"Server 1\"" );
 			Assert.True( Logged( "You may only log into your account from one location." ) );
 
 			Harness.Do( "wait 0.5", "click \"Name Input\"", "type Bob", "click \"Server 1\"" );
@@ -72,11 +72,13 @@ public class NetworkTests {
 			host.Send( "drag Sproutling \"Slot 1\"", "key T", "type hi Bob" );
 			Assert.True( Shows( host, "[FF0000]Bob[-]: [000000]hi host[-]" ) );
 			Assert.Contains( "Slot 0/Label: Bob", host.Output() );
-			Assert.True( Until( () => Harness.Look().Contains( "[FF0000]Local Host[-]: [000000]hi Bob[-]" ) ) );
+			Assert.True( Until( () => Harness.Look().Contains( "[FF0000]Hank[-]: [000000]hi Bob[-]" ) ) );
 			Assert.Contains( "Slot 1/Button/Character Button(Clone)/Name: [30B040]Sproutling[-]", Harness.Look() );
+			Assert.Contains( "Slot 1/Label: Hank", Harness.Look() );
 
 			string players = Harness.Do( "press Tab", "look", "release Tab" );
-			Assert.Contains( "Players/Game Name: Local Host's Game", players );
+			Assert.Contains( "Players/Game Name: Hank's Game", players );
+			Assert.Contains( "Player List Entry 0/Name: Hank", players );
 			Assert.Contains( "Players/Password: Game Password: secret", players );
 			Assert.Contains( "Player List Entry 1/Name: Bob", players );
 

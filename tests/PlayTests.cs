@@ -235,12 +235,16 @@ public class PlayTests {
 		Harness.Do( "key Escape", "click Yes", "wait 0.1" );
 		Assert.Equal( "Lobby", Application.loadedLevelName );
 
-		// With the port taken the lobby cannot host, so the match is played offline.
+		// With the port taken the Title cannot host and stays; a lobby started on its own plays offline.
 		Harness.Load( "Title" );
 		TcpListener port = new TcpListener( IPAddress.Any, 27015 );
 		port.Start();
 		try {
-			Harness.Do( "click Host", "wait 1", "click OK" );
+			Harness.Do( "click Host", "wait 1" );
+			Assert.Contains( "Popup/Title: Failed to start server!", Harness.Look() );
+			Assert.Equal( "Title", Application.loadedLevelName );
+			Harness.Load( "Lobby" );
+			Harness.Do( "wait 1", "click OK" );
 			Harness.FillWithAI( "Embercub" );
 			Harness.Do( "click \"Start Button\"", "wait 1" );
 			Game offline = (Game)UnityEngine.Object.FindObjectOfType( typeof( Game ) );
