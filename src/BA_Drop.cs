@@ -5,11 +5,13 @@ public class BA_Drop : BubbleAction
 	/// <summary>
 	/// Takes the target's bubble off the field and lets it fall into the current team's absorber.
 	/// </summary>
-	public override void Execute( Bubble bubble , ActionTarget target , BubbleEventState halt )
+	public override void Execute(Bubble bubble, ActionTarget target, BubbleEventState halt)
 	{
-		if( target.bubble == null ) return;
-
-		target.bubble.RemoveFromField();
-		target.bubble.gameObject.AddComponent< FallingBubble >().absorbLayer = LayerMask.NameToLayer( "Team Absorber" );
+		Bubble dropped_bubble = target.bubble;
+		if (dropped_bubble != null)
+		{
+			dropped_bubble.RemoveFromField();
+			dropped_bubble.gameObject.AddComponent<FallingBubble>().absorbLayer = LayerMask.NameToLayer("Team Absorber");
+		}
 	}
 }

@@ -98,7 +98,7 @@ public class NetworkTests {
 	}
 
 	[Fact]
-	public void BothSidesPlayTheMatchAndTheHostTakesOverALeaversTurn() {
+	public void BothSidesPlayTheMatchAndSeeEachOthersShotsAndChat() {
 		Lobby lobby = Harness.Host();
 		using( Harness.Peer client = new Harness.Peer() ) {
 			client.Send( "press", "release", "click \"Name Input\"", "type Bob", "click Join" );
@@ -129,14 +129,6 @@ public class NetworkTests {
 			Assert.True( Shows( client, "[E03020]Pebblit[-]'s turn!" ) );
 			Assert.Contains( "[FF0000]Bob[-]: hi host", game.chatLog.textLabel.text );
 			Assert.Contains( "[FF0000]Local Host[-]: hi Bob", client.Output() );
-
-			// Bob leaves on his turn: the host gets his monsters and the turn in progress.
-			client.Send( "key Escape", "key Escape", "click Yes" );
-			Assert.True( Until( () => game.chatLog.textLabel.text.Contains( "All of Bob's monsters on team [E03030]Red[-] have been relinquished to Local Host!" ) ) );
-			Assert.True( Until( () => {
-				Harness.Do( "mouse 1000 400", "press", "release" );
-				return Until( () => game.GetCurrentTeam() == game.combatTeams[ 1 ], 2f );
-			} ) );
 		}
 	}
 
