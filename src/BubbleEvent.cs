@@ -64,8 +64,11 @@ public class BubbleEvent : MonoBehaviour
 				break;
 
 			case BubbleList.Other:
-				// other may be null here; ActionTarget(Bubble) would then fail.
-				targets.Add(new ActionTarget(other));
+				// other may be null here, and then there is no target.
+				if (other != null)
+				{
+					targets.Add(new ActionTarget(other));
+				}
 				break;
 		}
 		

@@ -271,9 +271,9 @@ public class CombatMonster : MonoBehaviour {
 		if (element != null) {
 			float incoming_damage_modifier = 0;
 			incoming_damage_modifier = GetData().element.GetIncomingDamageModifier(element);
-			// A modifier of exactly 1 scales nothing and shows no text, and a modifier of 0 leaves
-			// the damage unscaled.
-			if (amount < 0 && incoming_damage_modifier != 0) {
+			// A modifier of exactly 1 scales nothing and shows no text, and a modifier of 0 blocks
+			// the damage.
+			if (amount < 0 && incoming_damage_modifier != 1) {
 				FloatingText floating_text = ((GameObject)GameObject.Instantiate(Resources.Load("Floating Text") as GameObject)).GetComponent<FloatingText>();
 				Util.InitializeTransform(floating_text.gameObject);
 				floating_text.velocity.x = Random.Range(-3f, 3f);
@@ -286,7 +286,7 @@ public class CombatMonster : MonoBehaviour {
 				} else if (incoming_damage_modifier > 1) {
 					floating_text.Initialize("[" + Util.ColorToHex(element.color, false) + "]Weakness![-]");
 				}
-				// Only damage is scaled, and only when the modifier is nonzero. A negative
+				// Only damage is scaled, and only when the modifier is not 1. A negative
 				// modifier turns damage into healing, so -4 damage with a modifier of -0.5 adds
 				// +2.
 				amount *= incoming_damage_modifier;

@@ -596,6 +596,8 @@ public class Game : MonoBehaviour {
 				
 				if( monster != null && !monster.IsDead() ) {
 					mousedOverMonster = monster;
+				} else {
+					mousedOverMonster = null;
 				}
 			}
 			else

@@ -72,6 +72,7 @@ public class MainServer : MonoBehaviour
 		if ( responseDictionary == null )
 		{
 			Debug.Log( "Could not parse response: " + www.text );
+			command.SetResponse( new Hashtable() );
 		}
 		else
 		{

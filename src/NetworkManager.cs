@@ -445,7 +445,7 @@ public class NetworkManager : MonoBehaviour {
 			return false;
 		}
 
-		return false;
+		return true;
 	}
 	
 	public void RegisterMasterServer() {

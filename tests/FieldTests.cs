@@ -212,6 +212,10 @@ public class FieldTests {
 		Assert.Contains( "Variable: charge is now 1", Harness.log.ToString() );
 		TemporaryFieldEntity marker = Assert.Single( game.temporaryEntities );
 		Assert.True( marker.IsOwner( game.combatTeams[ 0 ].GetMonsters()[ 2 ] ) );
+		// Its Tint, run with no bubble hit, has no target and ends.
+		BubbleEvent tint = game.combatTeams[ 0 ].GetMonsters()[ 2 ].GetAbilities()[ 2 ].bubbleDefinitions[ 0 ].prefab.bubbleEvents.Single( e => e.list == BubbleEvent.BubbleList.Other );
+		game.StartCoroutine( tint.Execute( thorn, null ) );
+		Assert.Equal( 0, game.runningCoroutines );
 
 		// Rock Slide: the whole column it sticks in falls.
 		give();

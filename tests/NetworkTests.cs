@@ -135,8 +135,10 @@ public class NetworkTests {
 	[Fact]
 	public void MainServerRequestsGetTheStandInServersReply() {
 		Harness.Load( "Title" );
-		MainServer.GetInstance().SendRequest( "echo", new Hashtable() );
+		bool failed = false;
+		MainServer.GetInstance().SendRequest( "echo", new Hashtable() ).AddCallback( command => failed = command.response == null );
 		Assert.True( Logged( "Could not parse response: " ) );
+		Assert.True( failed );
 
 		HttpListener server = MainServerStandIn.Start( 80 );
 		try {

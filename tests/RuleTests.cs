@@ -19,10 +19,19 @@ public class RuleTests {
 		two[ 0 ].AddHealthMarker( -30f, fire );
 		two[ 1 ].AddHealthMarker( -1.5f, leaf );
 		two[ 2 ].AddHealthMarker( 5f, null );
+		// Puddlepup made immune to fire takes none of it.
+		int fire_index = water.attackingElements.IndexOf( fire );
+		water.damageModifiers[ fire_index ] = 0f;
+		one[ 1 ].AddHealthMarker( -3f, fire );
+		water.damageModifiers[ fire_index ] = 0.5f;
 		string look = Harness.Look();
 		Assert.Contains( "Weakness!", look );
 		Assert.Contains( "Absorbed!", look );
 		Assert.Contains( "Resist!", look );
+		// Pebblit's neutral hit shows no text, not a blank one.
+		for( int i = 1; Engine.Find( "Floating Text(Clone)#" + i ) != null; i++ ) {
+			Assert.NotEmpty( Engine.Find( "Floating Text(Clone)#" + i ).GetComponent<FloatingText>().label.text );
+		}
 
 		one[ 0 ].AddResource( 8, water );
 		one[ 0 ].AddResourceMarker( 4, water );
