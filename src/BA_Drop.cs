@@ -5,7 +5,7 @@ public class BA_Drop : BubbleAction
 	/// <summary>
 	/// Takes the target's bubble off the field and lets it fall into the current team's absorber.
 	/// </summary>
-	public override void Execute(Bubble bubble, ActionTarget target, BubbleEventState halt)
+	public override void Execute(Bubble bubble, ActionTarget target, BubbleEventState state)
 	{
 		Bubble dropped_bubble = target.bubble;
 		if (dropped_bubble != null)

@@ -10,7 +10,7 @@ public class BA_FillEmpty : BubbleAction
 	/// Does nothing unless the target is an empty tile; the new bubble takes the fired bubble's
 	/// element, the configured one, or a random one, in that order.
 	/// </summary>
-	public override void Execute(Bubble bubble, ActionTarget target, BubbleEventState halt)
+	public override void Execute(Bubble bubble, ActionTarget target, BubbleEventState state)
 	{
 		if (target.tile == null) return;
 		if (target.bubble != null) return;
@@ -38,7 +38,7 @@ public class BA_FillEmpty : BubbleAction
 		}
 		else
 		{
-			halt.halt = true;
+			state.halt = true;
             return;
 		}
 	}

@@ -10,7 +10,7 @@ public class BA_HaltUnless : BubbleAction
 	/// Halts the remaining actions unless the bubble's variable passes the comparison; a missing or
 	/// non-numeric variable reads as 0.
 	/// </summary>
-	public override void Execute(Bubble bubble, ActionTarget target, BubbleEventState halt)
+	public override void Execute(Bubble bubble, ActionTarget target, BubbleEventState state)
 	{
 		int variable_value = bubble.GetIntValue(variableName);
 		bool meets_requirement = false;
@@ -42,6 +42,6 @@ public class BA_HaltUnless : BubbleAction
 				break;
 		}
 
-		halt.halt = !meets_requirement;
+		state.halt = !meets_requirement;
 	}
 }

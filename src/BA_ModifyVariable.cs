@@ -10,7 +10,7 @@ public class BA_ModifyVariable : BubbleAction
 	/// Reads the variable as an int (missing reads 0), applies the operator and stores it back as a
 	/// string.
 	/// </summary>
-	public override void Execute(Bubble bubble, ActionTarget target, BubbleEventState halt)
+	public override void Execute(Bubble bubble, ActionTarget target, BubbleEventState state)
 	{
 		int variable_value = bubble.GetIntValue(variableName);
 

@@ -14,7 +14,7 @@ public class BA_Pause : BubbleAction
 		return true;
 	}
 
-	public override IEnumerator ExecuteCoroutine(Bubble bubble, ActionTarget target, BubbleEventState halt)
+	public override IEnumerator ExecuteCoroutine(Bubble bubble, ActionTarget target, BubbleEventState state)
 	{
 		yield return new WaitForSeconds(time);
 	}

@@ -7,7 +7,7 @@ public class BA_PlaySound : BubbleAction
 	/// <summary>
 	/// Plays the clip once per target the action reaches.
 	/// </summary>
-	public override void Execute (Bubble bubble, ActionTarget target, BubbleEventState halt)
+	public override void Execute (Bubble bubble, ActionTarget target, BubbleEventState state)
 	{
 		SoundSystem.GetInstance().PlaySound(sound);
 	}

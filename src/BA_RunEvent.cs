@@ -14,8 +14,8 @@ public class BA_RunEvent : BubbleAction
 	/// <summary>
 	/// Runs another event to completion, passing on the same other bubble.
 	/// </summary>
-	public override IEnumerator ExecuteCoroutine(Bubble bubble, ActionTarget target, BubbleEventState halt)
+	public override IEnumerator ExecuteCoroutine(Bubble bubble, ActionTarget target, BubbleEventState state)
 	{
-		yield return StartCoroutine(bubbleEvent.Execute(bubble, halt.other));
+		yield return StartCoroutine(bubbleEvent.Execute(bubble, state.other));
 	}
 }

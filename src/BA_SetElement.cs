@@ -9,7 +9,7 @@ public class BA_SetElement : BubbleAction
 	/// Changes an occupied target's element, taking the fired bubble's, the configured one, or a
 	/// random one.
 	/// </summary>
-	public override void Execute(Bubble bubble, ActionTarget target, BubbleEventState halt)
+	public override void Execute(Bubble bubble, ActionTarget target, BubbleEventState state)
 	{
 		Bubble new_bubble = target.bubble;
 		if (new_bubble != null)

@@ -7,7 +7,7 @@ public class BA_SetType : BubbleAction
 	/// <summary>
 	/// Retyping clears the target bubble's variables whenever the type changes.
 	/// </summary>
-	public override void Execute(Bubble bubble, ActionTarget target, BubbleEventState halt)
+	public override void Execute(Bubble bubble, ActionTarget target, BubbleEventState state)
 	{
 		Bubble new_bubble = target.bubble;
 		if (new_bubble != null)

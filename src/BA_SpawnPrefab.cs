@@ -12,7 +12,7 @@ public class BA_SpawnPrefab : BubbleAction
 	/// With useList, picks the prefab at the fired bubble's element index, falling back to index 0
 	/// when the element is absent.
 	/// </summary>
-	public override void Execute(Bubble bubble, ActionTarget target, BubbleEventState halt)
+	public override void Execute(Bubble bubble, ActionTarget target, BubbleEventState state)
 	{
 		GameObject instance_prefab = prefab;
 		if (useList)

@@ -8,7 +8,7 @@ public class BA_SpawnTemporaryPrefab : BubbleAction
 	public List<Element> prefabListElements;
 	public List<GameObject> prefabListPrefabs;
 
-	public override void Execute(Bubble bubble, ActionTarget target, BubbleEventState halt)
+	public override void Execute(Bubble bubble, ActionTarget target, BubbleEventState state)
 	{
 		GameObject instance_prefab = prefab;
 		if (useList)

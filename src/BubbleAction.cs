@@ -66,11 +66,11 @@ public class BubbleAction : MonoBehaviour
 		return false;
 	}
 
-	public virtual void Execute(Bubble bubble, ActionTarget target, BubbleEventState halt)
+	public virtual void Execute(Bubble bubble, ActionTarget target, BubbleEventState state)
 	{
 	}
 
-	public virtual IEnumerator ExecuteCoroutine(Bubble bubble, ActionTarget target, BubbleEventState halt)
+	public virtual IEnumerator ExecuteCoroutine(Bubble bubble, ActionTarget target, BubbleEventState state)
 	{
 		yield break;
 	}

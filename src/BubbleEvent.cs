@@ -78,27 +78,27 @@ public class BubbleEvent : MonoBehaviour
 			targets = filter.Execute(bubble, targets);
 		}
 		
-		BubbleEventState s = new BubbleEventState();
-		s.other = other;
+		BubbleEventState state = new BubbleEventState();
+		state.other = other;
 		
 		foreach (ActionTarget target in targets)
 		{
 			// A halt skips only the rest of the actions for the current target.
-			s.halt = false;
+			state.halt = false;
 			
 			BubbleAction[] actions = gameObject.GetComponents<BubbleAction>();
 			foreach (BubbleAction action in actions)
 			{
 				if (action.ShouldPause())
 				{
-					yield return bubble.GetField().GetGame().StartCoroutine(action.ExecuteCoroutine(bubble, target, s));
+					yield return bubble.GetField().GetGame().StartCoroutine(action.ExecuteCoroutine(bubble, target, state));
 				}
 				else
 				{
-					action.Execute(bubble, target, s);
+					action.Execute(bubble, target, state);
 				}
 				
-				if (s.halt)
+				if (state.halt)
 				{
 					break;
 				}
