@@ -11,23 +11,23 @@ public class BA_SetElement : BubbleAction
 	/// </summary>
 	public override void Execute(Bubble bubble, ActionTarget target, BubbleEventState state)
 	{
-		Bubble new_bubble = target.bubble;
-		if (new_bubble != null)
+		Bubble target_bubble = target.bubble;
+		if (target_bubble != null)
 		{
 			if (inheritFromFiredBubble)
 			{
-				new_bubble.SetElement(bubble.GetElement());
+				target_bubble.SetElement(bubble.GetElement());
 			}
 			else if (element == null)
 			{
-				new_bubble.SetElement(new_bubble.GetField().GetGame().GetRandomElement());
+				target_bubble.SetElement(target_bubble.GetField().GetGame().GetRandomElement());
 			}
 	        else
 			{
-				new_bubble.SetElement(element);
+				target_bubble.SetElement(element);
 			}
 
-			new_bubble.AnimateSqueeze();
+			target_bubble.AnimateSqueeze();
         }
 	}
 }

@@ -9,11 +9,11 @@ public class BA_SetType : BubbleAction
 	/// </summary>
 	public override void Execute(Bubble bubble, ActionTarget target, BubbleEventState state)
 	{
-		Bubble new_bubble = target.bubble;
-		if (new_bubble != null)
+		Bubble target_bubble = target.bubble;
+		if (target_bubble != null)
 		{
-			new_bubble.SetType(bubbleType);
-			new_bubble.AnimateSqueeze();
+			target_bubble.SetType(bubbleType);
+			target_bubble.AnimateSqueeze();
 		}
 	}
 }
