@@ -227,23 +227,23 @@ public class Game : MonoBehaviour {
 		// Like the other state-changing handlers, this ignores commands that did not come from the
 		// host.
 		if( command.GetSenderId() == NetworkManager.GetInstance().GetHostID() ) {
-			PlayerData from_data = GetPlayerData( to_id );
-			PlayerData to_data = GetPlayerData( from_id );
+			PlayerData to_data = GetPlayerData( to_id );
+			PlayerData from_data = GetPlayerData( from_id );
 			
 			CombatTeam team = combatTeams[ team_index ];
 			
-			team.AssignToTeam( from_data );
-			CombatPlayer from = team.GetCombatPlayer( from_data );
+			team.AssignToTeam( to_data );
 			CombatPlayer to = team.GetCombatPlayer( to_data );
+			CombatPlayer from = team.GetCombatPlayer( from_data );
 			
 			foreach( CombatMonster monster in team.GetMonsters() ) {
 				if( monster.GetPlayer().GetData().playerName == from_id ) {
-					monster.SetPlayer( from );
+					monster.SetPlayer( to );
 				}
 			}
 			
-			to.GetController().TransferControlTo( from.GetController() );
-			team.RemoveFromTeam( to_data );
+			from.GetController().TransferControlTo( to.GetController() );
+			team.RemoveFromTeam( from_data );
 			
 			LogServerText( "All of " + from_id + "'s monsters on team " + team.GetEncodedName() + " have been relinquished to " + to_id + "!" );
 		}
