@@ -65,7 +65,7 @@ public class Game : MonoBehaviour {
 	
 	public ChatPanel chatWindow;
 	public GameObject chatBubble;
-	public UILabel chatButtleText;
+	public UILabel chatBubbleText;
 	public int chatCount;
 	public float chatHideTime;
 	
@@ -657,7 +657,7 @@ public class Game : MonoBehaviour {
 		// resets the count.
 		if( !chatWindow.gameObject.activeInHierarchy ) {
 			chatCount++;
-			chatButtleText.text = chatCount + string.Empty;
+			chatBubbleText.text = chatCount + string.Empty;
 			chatBubble.transform.localScale = Vector3.one;
 			// The second tween is delayed by the length of the first, so the bubble shrinks and
 			// then springs back.

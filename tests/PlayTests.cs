@@ -145,7 +145,7 @@ public class PlayTests {
 			_game = (Game)UnityEngine.Object.FindObjectOfType( typeof( Game ) );
 			Assert.True( peer.WaitFor( "Press T to chat", 10f ) );
 			peer.Send( "key T", "type hi", "key T", "type there" );
-			Assert.True( Until( () => _game.chatButtleText.text == "2" ) );
+			Assert.True( Until( () => _game.chatBubbleText.text == "2" ) );
 			Assert.True( _game.chatBubble.activeSelf );
 			Assert.EndsWith( "[FF0000]Guest[-]: hi\n[FF0000]Guest[-]: there", _game.chatLog.textLabel.text );
 			Harness.Do( "key T", "type yo" );

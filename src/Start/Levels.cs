@@ -221,7 +221,7 @@ public static class Levels {
 		game.chatInstructions = Build.Label( "Chat Instructions", ui, "Press T to chat", 400f, -330f );
 		Build.Button( "Chat Button", ui, root, "ToggleChat", "Chat", 560f, -330f );
 		game.chatBubble = Build.Node( "Chat Bubble", ui, 560f, -300f );
-		game.chatButtleText = Build.Label( "Unread", game.chatBubble );
+		game.chatBubbleText = Build.Label( "Unread", game.chatBubble );
 		game.chatHideTime = 5f;
 		game.showMessageText = Build.Add<ShowMessageText>( "Message", ui );
 		game.cinematicBars = new List<GameObject> { Build.Node( "Top Bar", ui, 0f, 360f ), Build.Node( "Bottom Bar", ui, 0f, -360f ) };
