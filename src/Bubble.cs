@@ -23,7 +23,7 @@ public class Bubble : MonoBehaviour
 	public GameObject transformContainer;
 	protected Dictionary<string, string> _variables;
 	
-	protected bool TEST = false;
+	protected bool _destroyed = false;
 	
 	public string GetVariable(string key)
 	{
@@ -304,7 +304,7 @@ public class Bubble : MonoBehaviour
 	/// </summary>
 	public void DestroyBubble()
 	{
-		TEST = true;
+		_destroyed = true;
 		base.BroadcastMessage("PreDestroy", SendMessageOptions.DontRequireReceiver);
 		Destroy(this.gameObject);
 	}
