@@ -156,7 +156,7 @@ public class Game : MonoBehaviour {
 			// Ticks are reduced modulo int.MaxValue so the receiver's int.Parse on the seed can
 			// never overflow. Only the host picks the seed; every client takes it from
 			// SetSharedSeed, so SharedRandom produces the same sequence everywhere.
-			shared_seed[ "seed" ] = System.DateTime.Now.Ticks % 2147483647;
+			shared_seed[ "seed" ] = System.DateTime.Now.Ticks % int.MaxValue;
 			
 			NetworkManager.GetInstance().SendCommand( "SetSharedSeed" , shared_seed );
 		}

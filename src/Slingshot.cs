@@ -9,8 +9,7 @@ using System.Collections.Generic;
  */
 public class Slingshot : MonoBehaviour {
 	/// <summary>
-	/// Fallback aim distance; EquipAbility passes the same 5 as the base for "aim_range" rather
-	/// than this constant.
+	/// Base aim distance that EquipAbility passes for "aim_range".
 	/// </summary>
 	public const float DEFAULT_AIM_RANGE = 5f;
 
@@ -287,7 +286,7 @@ public class Slingshot : MonoBehaviour {
 			if(_monster.CanUseAbility(ability)) {	
 				_currentAbility = ability;
 				_currentAbilityIndex = _monster.GetAbilities().IndexOf(ability);
-				_aimRange = _monster.CalculateValue(5.0f, "aim_range," + _currentAbility.contextTags);
+				_aimRange = _monster.CalculateValue(DEFAULT_AIM_RANGE, "aim_range," + _currentAbility.contextTags);
 				_aimSway = _monster.CalculateValue(0.0f, "aim_sway," + _currentAbility.contextTags);
 			} else {
 				_team.GetGame().LogText("Not enough resources for " + ability.GetEncodedName() + "!");
