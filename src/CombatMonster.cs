@@ -60,7 +60,7 @@ public class CombatMonster : MonoBehaviour {
 		// effects face the firing side. The stat panel is only moved, not flipped, so labels stay
 		// readable.
 		GameObject sprite_wrap = new GameObject("Sprite Direction");
-		sprite_wrap.transform.transform.parent = modelContainer.transform.parent;
+		sprite_wrap.transform.parent = modelContainer.transform.parent;
 		Util.InitializeTransform(sprite_wrap);
 		effectContainer.transform.parent = sprite_wrap.transform;
 		modelContainer.transform.parent = sprite_wrap.transform;
@@ -274,7 +274,7 @@ public class CombatMonster : MonoBehaviour {
 			// A modifier of exactly 1 scales nothing and shows no text, and a modifier of 0 blocks
 			// the damage.
 			if (amount < 0 && incoming_damage_modifier != 1) {
-				FloatingText floating_text = ((GameObject)GameObject.Instantiate(Resources.Load("Floating Text") as GameObject)).GetComponent<FloatingText>();
+				FloatingText floating_text = ((GameObject)GameObject.Instantiate(Resources.Load("Floating Text"))).GetComponent<FloatingText>();
 				Util.InitializeTransform(floating_text.gameObject);
 				floating_text.velocity.x = Random.Range(-3f, 3f);
 				floating_text.velocity.y = Random.Range(2f, 3f);
@@ -472,14 +472,14 @@ public class CombatMonster : MonoBehaviour {
 	public void CreateFloatingText(int amount, string suffix) {
 		// Zero counts as a loss and uses the falling, red style.
 		if (amount <= 0) {
-			FloatingText floating_text = ((GameObject)GameObject.Instantiate(Resources.Load("Falling Text") as GameObject)).GetComponent<FloatingText>();
+			FloatingText floating_text = ((GameObject)GameObject.Instantiate(Resources.Load("Falling Text"))).GetComponent<FloatingText>();
 			Util.InitializeTransform(floating_text.gameObject);
 			floating_text.velocity.x = Random.Range(-3f, 3f);
 			floating_text.velocity.y = Random.Range(2f, 3f);
 			floating_text.gameObject.transform.position = transform.position + new Vector3(0, 1, 0);
 			floating_text.Initialize("[FF0000]" + amount + string.Empty + suffix + "[-]");
 		} else {
-			FloatingText floating_text = ((GameObject)GameObject.Instantiate(Resources.Load("Floating Text") as GameObject)).GetComponent<FloatingText>();
+			FloatingText floating_text = ((GameObject)GameObject.Instantiate(Resources.Load("Floating Text"))).GetComponent<FloatingText>();
 			Util.InitializeTransform(floating_text.gameObject);
 			floating_text.velocity.x = Random.Range(-3f, 3f);
 			floating_text.velocity.y = Random.Range(2f, 3f);

@@ -208,7 +208,7 @@ public class CombatTeam : MonoBehaviour
 				if(slingshot.GetMonster().oneMore && !slingshot.GetMonster().isFirstMove)
 				{
 					// display text
-					FloatingText text = (Instantiate(Resources.Load("Floating Text") as GameObject) as GameObject).GetComponent<FloatingText>();
+					FloatingText text = (Instantiate(Resources.Load("Floating Text")) as GameObject).GetComponent<FloatingText>();
 					Util.InitializeTransform(text.gameObject);
 					text.transform.position = slingshot.transform.position + new Vector3(0, 1, 0);
 					SoundSystem.GetInstance().PlaySound (_game.followUpSound);

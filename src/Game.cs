@@ -152,7 +152,7 @@ public class Game : MonoBehaviour {
 		}
 		
 		if( NetworkManager.GetInstance().IsHost() ) {
-			System.Collections.Hashtable shared_seed = new System.Collections.Hashtable();
+			Hashtable shared_seed = new Hashtable();
 			// Ticks are reduced modulo int.MaxValue so the receiver's int.Parse on the seed can
 			// never overflow. Only the host picks the seed; every client takes it from
 			// SetSharedSeed, so SharedRandom produces the same sequence everywhere.

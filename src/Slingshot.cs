@@ -161,7 +161,7 @@ public class Slingshot : MonoBehaviour {
 			// the locked ability for free.
 			if(!_abilityLocked) {
 				//  Make some descriptive text appear above the monster.
-				FloatingText text = (Instantiate(Resources.Load("Floating Text") as GameObject) as GameObject).GetComponent<FloatingText>();
+				FloatingText text = (Instantiate(Resources.Load("Floating Text")) as GameObject).GetComponent<FloatingText>();
 				Util.InitializeTransform(text.gameObject);
 				text.gameObject.transform.position = transform.position + new Vector3(0f, 1f, 0f); 
 				text.Initialize(_currentAbility.GetEncodedName());
