@@ -123,13 +123,9 @@ public class CharacterButton : MonoBehaviour
 
 				if( underMouse )
 				{
-					CharacterButtonDropTarget target = null;
+					CharacterButtonDropTarget target = underMouse.GetComponent<CharacterButtonDropTarget>();
 
-					CharacterButtonDropTarget child_panel = underMouse.GetComponent<CharacterButtonDropTarget>();
-
-					target = child_panel;
-
-					if( child_panel && target.onDropped != null )
+					if( target && target.onDropped != null )
 					{
 						wasHandled = target.onDropped( this );
 					}
@@ -191,11 +187,11 @@ public class CharacterButton : MonoBehaviour
 		if( _dragging )
 		{
 			Ray ray = UICamera.currentCamera.ScreenPointToRay( UICamera.currentTouch.pos );
-			float e;
+			float distance;
 			// Projects the touch onto the panel's plane so the button follows the pointer at the
 			// panel's depth.
-			_dragPlane.Raycast( ray, out e );
-			transform.position = ray.origin + ray.direction * e;
+			_dragPlane.Raycast( ray, out distance );
+			transform.position = ray.origin + ray.direction * distance;
 		}
 	}
 	

@@ -269,8 +269,7 @@ public class CombatMonster : MonoBehaviour {
 	
 	public void AddHealthMarker(float amount, Element element) {
 		if (element != null) {
-			float incoming_damage_modifier = 0;
-			incoming_damage_modifier = GetData().element.GetIncomingDamageModifier(element);
+			float incoming_damage_modifier = GetData().element.GetIncomingDamageModifier(element);
 			// A modifier of exactly 1 scales nothing and shows no text, and a modifier of 0 blocks
 			// the damage.
 			if (amount < 0 && incoming_damage_modifier != 1) {

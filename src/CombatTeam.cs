@@ -80,11 +80,9 @@ public class CombatTeam : MonoBehaviour
 		_game = game;
 		_players = new List<CombatPlayer>();
 		_playerLookup = new Dictionary<PlayerData, CombatPlayer>();
-		int i = 0;
 		foreach(Slingshot slingshot in slingshots)
 		{
 			slingshot.Initialize(this);
-			i++;
 		}
 		
 		_absorbTargets = new List<CombatMonster> ();

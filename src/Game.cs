@@ -203,8 +203,7 @@ public class Game : MonoBehaviour {
 					}
 					
 					if( transfer_id == string.Empty ) {
-						Hashtable ht_2 = new Hashtable();
-						NetworkManager.GetInstance().SendCommand( "EndGame" , ht_2 );
+						NetworkManager.GetInstance().SendCommand( "EndGame" , new Hashtable() );
 						return;
 					}
 				}

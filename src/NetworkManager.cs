@@ -556,7 +556,6 @@ public class NetworkManager : MonoBehaviour {
 		}
 		GetAccount(user_id).connected = true;
 		
-		List<string> player_names = new List<string>();
 		string client_user_list_string = Json.Serialize(clientUserList);
 		
 		networkView.RPC("HandshakeResponse", info.sender, GetLocalID(), client_user_list_string);

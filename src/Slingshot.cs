@@ -326,12 +326,8 @@ public class Slingshot : MonoBehaviour {
 
 		//  Project the shot's trajectory.
 		List<Vector3> points = new List<Vector3>();
-		List<float> distances = new List<float>();
 		float range = _aimRange;
-		float initial_range = range;
-		float range_elapsed = 0;
 		points.Add(_primedBubble.transform.position);
-		distances.Add(0f);
 
 		// The sweep uses the enlarged shooting collider; it is scaled back at the end so the idle
 		// bubble keeps its normal size.
@@ -359,31 +355,23 @@ public class Slingshot : MonoBehaviour {
 					// there.
 					range = 0;
 				}
-
-				range_elapsed += hit.distance;
 			} else {
 				//  Move forward the remaining range.
 				_primedBubble.transform.position = _primedBubble.transform.position + 
 					normalized_direction.normalized * range;
-				range_elapsed += range;
 
 				//  Bail out.
 				range = 0;
 			}
 
-			distances.Add(range_elapsed);
 			points.Add(_primedBubble.transform.position);
 		}
-		// Added so distances has one more entry than points; the loop below only reads up to
-		// points.Count.
-		distances.Add(range_elapsed);
 
 		//  Update the Spline.
 		RageSpline spline = _team.GetGame().shotPreviewer;
 		if(points.Count > 0) {
 			spline.ClearPoints();
 			for(int i=0;i<points.Count;i++) {
-				float factor = distances[i] / initial_range;
 				spline.AddPointWorldSpace(i, points[i], Vector3.zero);
 			}
 			spline.outlineColor1 = _primedBubble.GetElement().bubbleColor;

@@ -8,7 +8,7 @@ public class Splash : MonoBehaviour {
 
 	void Start() {
 		// Called for its side effect of creating the Globals instance before the title loads.
-		Globals g = Globals.GetInstance();
+		Globals.GetInstance();
 		Playtomic.Log.CustomMetric("Loaded Splash Screen", "Splash Screen", true);
 		StartCoroutine(AnimateSplashScreen());
 	}
